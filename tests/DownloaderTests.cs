@@ -13,14 +13,13 @@ namespace Tests
             served = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
             File.Copy(typeof(Started).Assembly.Location, Path.Combine(served, file));
             string executablePath = Path.Combine(Directory.CreateDirectory(Path.Combine(served, "target")).FullName, "setup.exe");
-            using (var server = UiThread.StartPython(served, "127.0.0.1", 8765, "-m http.server 8765 --bind 127.0.0.1"))
+            using (UiThread.StartPython(served, "-m http.server 8765 --bind 127.0.0.1", "127.0.0.1", 8765))
             {
                 UiThread.Run(() =>
                 {
                     beforeShow?.Invoke();
                     new DownloaderForm(executablePath, "Some Product", "http://127.0.0.1:8765/setup.exe").ShowDialog();
                 });
-                server.Kill();
             }
             return executablePath;
         }

@@ -1,0 +1,78 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Cameras.Settings.IPCameraModels;
+
+namespace Cameras.Settings
+{
+    public class SettingsFactory
+    {
+        public static readonly SettingsFactory Instance = new SettingsFactory();
+
+        public ICameraModelReader CreateIPCameraModelReader(string fileName, string folder) => new XmlCameraModelReader(Path.Combine(folder, fileName));
+    }
+}
+
+namespace Cameras.Settings.CameraGroups
+{
+    public enum PortType
+    {
+        Http,
+        RTSP
+    }
+}
+
+namespace Cameras.Settings.IPCameraModels
+{
+    public interface ICameraModelReader
+    {
+        IList<IPCameraBrand> ReadBrands();
+    }
+
+    public class IPCameraBrand
+    {
+        public string Name { get; set; }
+
+        public string DisplayName { get; set; }
+
+        public IList<IPCameraModel> Models { get; set; }
+    }
+
+    public class IPCameraModel
+    {
+        public string Name { get; set; }
+
+        public string ImageUrl { get; set; }
+
+        public string UserName { get; set; }
+
+        public string Password { get; set; }
+    }
+
+    public class XmlCameraModelReader : ICameraModelReader
+    {
+        private readonly string _path;
+
+        public XmlCameraModelReader(string path)
+        {
+            _path = path;
+        }
+
+        public IList<IPCameraBrand> ReadBrands()
+        {
+            return XDocument.Load(_path).Root.Elements("Brand").Select(brand => new IPCameraBrand
+            {
+                Name = (string)brand.Attribute("Name"),
+                DisplayName = (string)brand.Attribute("DisplayName"),
+                Models = brand.Elements("Model").Select(model => new IPCameraModel
+                {
+                    Name = (string)model.Attribute("Name"),
+                    ImageUrl = (string)model.Attribute("ImageUrl"),
+                    UserName = (string)model.Attribute("UserName"),
+                    Password = (string)model.Attribute("Password")
+                }).ToList()
+            }).ToList();
+        }
+    }
+}
