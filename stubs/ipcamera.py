@@ -1,13 +1,12 @@
-"""Stand-in for IP cameras (devices) on 127.0.0.x: answers an SSDP M-SEARCH with each camera's
-LOCATION, serves its UPnP description and a small JPEG at its image path (Basic auth when a user is
-given), 404 elsewhere.
+"""Stand-in for IP cameras (devices) on 127.0.0.x: answers SSDP M-SEARCH, serves each camera's UPnP
+description and a small JPEG at its image path (Basic auth when a user is given).
 
 python3 stubs/ipcamera.py --ssdp 127.0.0.1:1900 --camera IP:PORT:MANUFACTURER:IMAGEPATH[:USER:PASSWORD] ...
 """
 import argparse, base64, socket, threading
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 
-JPEG = b'\xff\xd8\xff\xe0\x00\x10JFIF\x00\x01\x01\x00\x00\x01\x00\x01\x00\x00\xff\xd9'
+JPEG = b'\xff\xd8\xff\xd9'
 DESCRIPTION = ('<?xml version="1.0"?><root xmlns="urn:schemas-upnp-org:device-1-0"><device>'
                '<manufacturer>%s</manufacturer><presentationURL>http://%s:%s/</presentationURL></device></root>')
 

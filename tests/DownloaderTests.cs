@@ -1,47 +1,44 @@
-using System;
-using System.IO;
-using System.Windows.Forms;
 using DSUtilities.Downloader;
 using Xunit;
+using static Tests.UiThread;
 
-namespace Tests
+namespace Tests;
+
+public class DownloaderTests
 {
-    public class DownloaderTests
+    private static string Download(string url, Action beforeShow = null)
     {
-        private static string Download(string file, out string served, Action beforeShow = null)
+        string folder = Directory.CreateDirectory(Path.GetTempFileName() + ".d").FullName;
+        File.Copy(typeof(Started).Assembly.Location, folder + "/setup.exe");
+        using (StartPython(folder, "-m http.server 8765 --bind 127.0.0.1"))
         {
-            served = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
-            File.Copy(typeof(Started).Assembly.Location, Path.Combine(served, file));
-            string executablePath = Path.Combine(Directory.CreateDirectory(Path.Combine(served, "target")).FullName, "setup.exe");
-            using (UiThread.StartPython(served, "-m http.server 8765 --bind 127.0.0.1", "127.0.0.1", 8765))
+            Run(() =>
             {
-                UiThread.Run(() =>
-                {
-                    beforeShow?.Invoke();
-                    new DownloaderForm(executablePath, "Some Product", "http://127.0.0.1:8765/setup.exe").ShowDialog();
-                });
-            }
-            return executablePath;
+                beforeShow?.Invoke();
+                new DownloaderForm(folder + "/installed.exe", "Some Product", url).ShowDialog();
+            });
         }
+        return folder + "/installed.exe";
+    }
 
-        [Fact]
-        public void DownloadsTheExecutableAndStartsIt()
+    [Fact]
+    public void DownloadsTheExecutableAndStartsIt()
+    {
+        string executablePath = Download("http://127.0.0.1:8765/setup.exe");
+        Assert.Equal(File.ReadAllBytes(typeof(Started).Assembly.Location), File.ReadAllBytes(executablePath));
+        Assert.True(PumpUntil(() => File.Exists(executablePath + ".started")));
+    }
+
+    [Fact]
+    public void FailedDownloadShowsTheErrorAndStartsNothing()
+    {
+        string caption = null;
+        string executablePath = Download("http://127.0.0.1:8765/missing.exe", () => OnNextForm(f => !(f is DownloaderForm), f =>
         {
-            string executablePath = Download("setup.exe", out string served);
-
-            Assert.Equal(File.ReadAllBytes(Path.Combine(served, "setup.exe")), File.ReadAllBytes(executablePath));
-            Assert.True(UiThread.PumpUntil(() => File.Exists(executablePath + ".started")));
-        }
-
-        [Fact]
-        public void FailedDownloadShowsTheErrorAndStartsNothing()
-        {
-            string caption = null;
-            string executablePath = Download("other.exe", out _,
-                () => UiThread.OnNextForm(form => !(form is DownloaderForm), form => { caption = form.Text; form.DialogResult = DialogResult.OK; }));
-
-            Assert.Equal("Some Product", caption);
-            Assert.False(File.Exists(executablePath + ".started"));
-        }
+            caption = f.Text;
+            f.DialogResult = DialogResult.OK;
+        }));
+        Assert.Equal("Some Product", caption);
+        Assert.False(File.Exists(executablePath + ".started"));
     }
 }

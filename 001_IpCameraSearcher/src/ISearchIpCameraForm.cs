@@ -1,45 +1,42 @@
-using System.Windows.Forms;
+namespace IpCameraSearcher;
 
-namespace IpCameraSearcher
+public interface ISearchIpCameraForm
 {
-    public interface ISearchIpCameraForm
-    {
-        int TotalCamerasFound { get; }
+    int TotalCamerasFound { get; }
 
-        bool IsAnyCameraSelected { get; }
+    bool IsAnyCameraSelected { get; }
 
-        bool AddCameraButtonEnabled { get; set; }
+    bool AddCameraButtonEnabled { get; set; }
 
-        int SearchProgressPercent { get; set; }
+    int SearchProgressPercent { get; set; }
 
-        ProgressBarStyle ProgressBarStyle { get; set; }
+    ProgressBarStyle ProgressBarStyle { get; set; }
 
-        SearchIpRangeFormDefaultValues SearchIpRangeFormDefaultValues { get; set; }
+    SearchIpRangeFormDefaultValues SearchIpRangeFormDefaultValues { get; set; }
 
-        void ShowNetworkNotAvailableStatus();
+    void ShowNetworkNotAvailableStatus();
 
-        void ShowSearchingStartedStatus();
+    void ShowSearchingStartedStatus();
 
-        void ShowRangeSearchCompletedStatus();
+    void ShowRangeSearchCompletedStatus();
 
-        void ShowUpnpSearchCompletedStatus();
+    void ShowUpnpSearchCompletedStatus();
 
-        void ShowNoCameraFoundBannerMessage();
+    void ShowNoCameraFoundBannerMessage();
 
-        void ShowNoCameraFoundBannerMessageLink();
+    void ShowNoCameraFoundBannerMessageLink();
 
-        void SetAddCameraButtonAsAcceptButton();
+    void SetAddCameraButtonAsAcceptButton();
 
-        void SetCloseButtonAsAcceptButton();
+    void SetCloseButtonAsAcceptButton();
 
-        void ShowNetworkNotAvailableBannerMessage();
+    void ShowNetworkNotAvailableBannerMessage();
 
-        void AddCamera(DataForAddCameraMethod data);
+    void AddCamera(DataForAddCameraMethod data);
 
-        void SelectFirstCamera();
+    void SelectFirstCamera();
 
-        void ClearBannerMessage();
+    void ClearBannerMessage();
 
-        DialogResult ShowDialog();
-    }
+    DialogResult ShowDialog();
 }

@@ -1,81 +1,73 @@
-using System;
-using System.Drawing;
-using System.Linq;
-using System.Net;
-using System.Windows.Forms;
 using DSUtilities;
 using DSUtilities.Templates;
 using IpCameraSearcher.RangeSearcher;
 using IpCameraSearcher.StringResource;
 
-namespace IpCameraSearcher
+namespace IpCameraSearcher;
+
+public class SearchIpRangeFormDefaultValues
 {
-    public class SearchIpRangeFormDefaultValues
-    {
-        public IPAddress StartIpAddress { get; set; }
+    public IPAddress StartIpAddress { get; set; }
 
-        public IPAddress EndIpAddress { get; set; }
+    public IPAddress EndIpAddress { get; set; }
+}
+
+public class SearchIpRangeForm : ThemedFormTemplate
+{
+    private readonly TextBox txtStartIpAddress = new TextBox { Bounds = new Rectangle(150, 40, 190, 20) };
+    private readonly TextBox txtEndIpAddress = new TextBox { Bounds = new Rectangle(150, 72, 190, 20) };
+    private readonly Button btnSearch = new Button { DialogResult = DialogResult.OK, Bounds = new Rectangle(192, 10, 75, 25) };
+
+    public SearchIpRangeForm(IPAddress localAddress)
+    {
+        var btnCancel = new Button { DialogResult = DialogResult.Cancel, Bounds = new Rectangle(273, 10, 75, 25), Text = Strings.SearchIpRangeForm_Cancel };
+        var btnHelp = new Button { Bounds = new Rectangle(12, 10, 75, 25), Text = Strings.SearchIpRangeForm_Help };
+        btnSearch.Text = Strings.SearchIpRangeForm_Search;
+        pnlCommandArea.Controls.AddRange(new Control[] { btnHelp, btnSearch, btnCancel });
+        pnlControlArea.Controls.AddRange(new Control[]
+        {
+            new Label { Text = Strings.SearchIpRangeForm_StartIpAddress, Bounds = new Rectangle(12, 43, 130, 20) }, txtStartIpAddress,
+            new Label { Text = Strings.SearchIpRangeForm_EndIpAddress, Bounds = new Rectangle(12, 75, 130, 20) }, txtEndIpAddress
+        });
+        Text = lblHeading.Text = Strings.SearchIpRangeForm_Title;
+        lblHeading.SetBounds(12, 8, 330, 20);
+        ClientSize = new Size(360, 160);
+        AcceptButton = btnSearch;
+        CancelButton = btnCancel;
+        btnHelp.Click += (sender, e) => ShowHelp();
+        HelpRequested += (sender, e) => ShowHelp();
+        txtStartIpAddress.TextChanged += IpAddress_TextChanged;
+        txtEndIpAddress.TextChanged += IpAddress_TextChanged;
+
+        string network = string.Join(".", localAddress.GetAddressBytes().Take(3));
+        txtStartIpAddress.Text = network + ".1";
+        txtEndIpAddress.Text = network + ".254";
     }
 
-    public class SearchIpRangeForm : ThemedFormTemplate
+    public string HelpFileLink { get; set; }
+
+    public SearchIpRangeFormDefaultValues SearchIpRangeFormDefaultValues
     {
-        private readonly TextBox txtStartIpAddress = new TextBox { Bounds = new Rectangle(150, 40, 190, 20) };
-        private readonly TextBox txtEndIpAddress = new TextBox { Bounds = new Rectangle(150, 72, 190, 20) };
-        private readonly Button btnSearch = new Button { DialogResult = DialogResult.OK, Bounds = new Rectangle(192, 10, 75, 25) };
-
-        public SearchIpRangeForm(IPAddress localAddress)
+        get => new SearchIpRangeFormDefaultValues { StartIpAddress = IPAddress.Parse(txtStartIpAddress.Text), EndIpAddress = IPAddress.Parse(txtEndIpAddress.Text) };
+        set
         {
-            var btnCancel = new Button { DialogResult = DialogResult.Cancel, Bounds = new Rectangle(273, 10, 75, 25), Text = Strings.SearchIpRangeForm_Cancel };
-            var btnHelp = new Button { Bounds = new Rectangle(12, 10, 75, 25), Text = Strings.SearchIpRangeForm_Help };
-            btnSearch.Text = Strings.SearchIpRangeForm_Search;
-            pnlCommandArea.Controls.AddRange(new Control[] { btnHelp, btnSearch, btnCancel });
-            pnlControlArea.Controls.AddRange(new Control[]
-            {
-                new Label { Text = Strings.SearchIpRangeForm_StartIpAddress, Bounds = new Rectangle(12, 43, 130, 20) }, txtStartIpAddress,
-                new Label { Text = Strings.SearchIpRangeForm_EndIpAddress, Bounds = new Rectangle(12, 75, 130, 20) }, txtEndIpAddress
-            });
-            Text = lblHeading.Text = Strings.SearchIpRangeForm_Title;
-            lblHeading.SetBounds(12, 8, 330, 20);
-            ClientSize = new Size(360, 160);
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = MinimizeBox = ShowInTaskbar = false;
-            AcceptButton = btnSearch;
-            CancelButton = btnCancel;
-            btnHelp.Click += (sender, e) => ShowHelp();
-            HelpRequested += (sender, e) => ShowHelp();
-            txtStartIpAddress.TextChanged += IpAddress_TextChanged;
-            txtEndIpAddress.TextChanged += IpAddress_TextChanged;
-
-            string network = string.Join(".", localAddress.GetAddressBytes().Take(3));
-            txtStartIpAddress.Text = network + ".1";
-            txtEndIpAddress.Text = network + ".254";
+            txtStartIpAddress.Text = value.StartIpAddress.ToString();
+            txtEndIpAddress.Text = value.EndIpAddress.ToString();
         }
-
-        public string HelpFileLink { get; set; }
-
-        public SearchIpRangeFormDefaultValues SearchIpRangeFormDefaultValues
-        {
-            get => new SearchIpRangeFormDefaultValues { StartIpAddress = IPAddress.Parse(txtStartIpAddress.Text), EndIpAddress = IPAddress.Parse(txtEndIpAddress.Text) };
-            set
-            {
-                txtStartIpAddress.Text = value.StartIpAddress.ToString();
-                txtEndIpAddress.Text = value.EndIpAddress.ToString();
-            }
-        }
-
-        private void IpAddress_TextChanged(object sender, EventArgs e)
-        {
-            btnSearch.Enabled = TryParseIPv4(txtStartIpAddress.Text, out uint start) && TryParseIPv4(txtEndIpAddress.Text, out uint end) && start <= end;
-        }
-
-        private static bool TryParseIPv4(string text, out uint address)
-        {
-            IPAddress ipAddress = null;
-            bool valid = text.Split('.').Length == 4 && IPAddress.TryParse(text, out ipAddress);
-            address = valid ? IPCameraSearcher.ToUInt32(ipAddress) : 0;
-            return valid;
-        }
-
-        private void ShowHelp() => ProductServices.Instance.ShowHelpGuide(HelpFileLink);
     }
+
+    private void IpAddress_TextChanged(object sender, EventArgs e)
+    {
+        btnSearch.Enabled = TryParseIPv4(txtStartIpAddress.Text, out uint start) && TryParseIPv4(txtEndIpAddress.Text, out uint end) && start <= end;
+    }
+
+    private static bool TryParseIPv4(string text, out uint address)
+    {
+        IPAddress ipAddress = null;
+        bool valid = text.Split('.').Length == 4 && IPAddress.TryParse(text, out ipAddress);
+        address = valid ? IPCameraSearcher.ToUInt32(ipAddress) : 0;
+        return valid;
+    }
+
+    private void ShowHelp() => ProductServices.Instance.ShowHelpGuide(HelpFileLink);
 }

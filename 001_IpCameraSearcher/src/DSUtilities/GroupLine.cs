@@ -1,31 +1,20 @@
-using System.Drawing;
-using System.Windows.Forms;
 using DSUtilities.Controls.Themes;
 
-namespace DSUtilities.Controls.Themes
+namespace DSUtilities.Controls;
+
+public class GroupLine : Label
 {
-    public enum ControlsTheme
+    public Color LineColor { get; set; }
+
+    public string CustomXmlPath { get; set; }
+
+    public ControlsTheme SelectedTheme { get; set; }
+
+    protected override void OnPaint(PaintEventArgs e)
     {
-        Normal
-    }
-}
-
-namespace DSUtilities.Controls
-{
-    public class GroupLine : Label
-    {
-        public Color LineColor { get; set; }
-
-        public string CustomXmlPath { get; set; }
-
-        public ControlsTheme SelectedTheme { get; set; }
-
-        protected override void OnPaint(PaintEventArgs e)
+        using (var pen = new Pen(LineColor))
         {
-            using (var pen = new Pen(LineColor))
-            {
-                e.Graphics.DrawLine(pen, 0, Height / 2, Width, Height / 2);
-            }
+            e.Graphics.DrawLine(pen, 0, Height / 2, Width, Height / 2);
         }
     }
 }

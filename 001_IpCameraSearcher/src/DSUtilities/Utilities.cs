@@ -1,65 +1,50 @@
-using System;
 using System.Configuration;
-using System.Diagnostics;
-using System.IO;
-using System.Linq;
-using System.Net;
 using System.Net.NetworkInformation;
-using System.Net.Sockets;
 using System.Runtime.InteropServices;
 
-namespace DSUtilities
+namespace DSUtilities;
+
+public static class NativeMethods
 {
-    public static class NativeMethods
+    public enum ProgressBarStateEnum
     {
-        public enum ProgressBarStateEnum
+        Normal = 1,
+        Error = 2,
+        Paused = 3
+    }
+
+    [DllImport("user32.dll")]
+    public static extern IntPtr SendMessage(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
+}
+
+public static class StringConstants
+{
+    public static readonly string CameraSettingsPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CameraSettings");
+}
+
+public class ProductServices
+{
+    public static readonly ProductServices Instance = new ProductServices();
+
+    public void ShowHelpGuide(string topic)
+    {
+        string url = (ConfigurationManager.AppSettings["HelpGuideUrl"] ?? new Uri(AppDomain.CurrentDomain.BaseDirectory + "Help/").AbsoluteUri) + topic;
+
+        // Mono opens no URL through the shell.
+        if (Environment.OSVersion.Platform == PlatformID.Unix)
         {
-            Normal = 1,
-            Error = 2,
-            Paused = 3
+            Process.Start("xdg-open", "\"" + url + "\"");
         }
-
-        [DllImport("user32.dll")]
-        public static extern IntPtr SendMessage(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
-    }
-
-    public static class StringConstants
-    {
-        public static readonly string CameraSettingsPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CameraSettings");
-    }
-
-    public class ProductServices
-    {
-        public static readonly ProductServices Instance = new ProductServices();
-
-        public void ShowHelpGuide(string topic)
+        else
         {
-            string url = (ConfigurationManager.AppSettings["HelpGuideUrl"] ?? new Uri(AppDomain.CurrentDomain.BaseDirectory + "Help/").AbsoluteUri) + topic;
-
-            // Mono opens no URL through the shell; xdg-open hands it to the desktop's browser.
-            if (Environment.OSVersion.Platform == PlatformID.Unix)
-            {
-                Process.Start("xdg-open", "\"" + url + "\"");
-            }
-            else
-            {
-                Process.Start(url);
-            }
+            Process.Start(url);
         }
-    }
-
-    public class NetworkUtilities
-    {
-        public IPAddress GetFirstOrDefaultIPAddress() =>
-            NetworkInterface.GetAllNetworkInterfaces().Where(n => n.OperationalStatus == OperationalStatus.Up && n.NetworkInterfaceType != NetworkInterfaceType.Loopback)
-                .SelectMany(n => n.GetIPProperties().UnicastAddresses).Select(a => a.Address).FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork) ?? IPAddress.Loopback;
     }
 }
 
-namespace DSUtilities.Net
+public class NetworkUtilities
 {
-    public class NetworkUtils
-    {
-        public bool IsNetworkAvailable() => System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable();
-    }
+    public IPAddress GetFirstOrDefaultIPAddress() =>
+        NetworkInterface.GetAllNetworkInterfaces().Where(n => n.OperationalStatus == OperationalStatus.Up && n.NetworkInterfaceType != NetworkInterfaceType.Loopback)
+            .SelectMany(n => n.GetIPProperties().UnicastAddresses).Select(a => a.Address).FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork) ?? IPAddress.Loopback;
 }

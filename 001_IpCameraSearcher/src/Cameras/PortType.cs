@@ -1,0 +1,7 @@
+namespace Cameras.Settings.CameraGroups;
+
+public enum PortType
+{
+    Http,
+    RTSP
+}

@@ -1,0 +1,6 @@
+namespace DSUtilities.Controls.Themes;
+
+public enum ControlsTheme
+{
+    Normal
+}
