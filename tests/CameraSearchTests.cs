@@ -9,7 +9,7 @@ public class CameraSearchTests
 {
     static CameraSearchTests()
     {
-        File.Delete("/tmp/xdg-opened");
+        File.WriteAllText("/tmp/xdg-opened", "");
         Environment.SetEnvironmentVariable("PATH", Path.GetFullPath("../../..") + ":" + Environment.GetEnvironmentVariable("PATH"));
     }
 
@@ -54,7 +54,7 @@ public class CameraSearchTests
                          $"{form.DialogResult} {c.BrandName} {c.ModelName} {c.IpAddress}:{c.PortNumber} {c.PortType} {c.IsAuthenticationRequired} {c.UserName} {c.Password}");
 
             Find<Button>(form, "btnHelp").PerformClick();
-            Assert.True(PumpUntil(() => File.Exists("/tmp/xdg-opened") && File.ReadAllText("/tmp/xdg-opened").Contains("Help/adding-ip-camera.htm#search-ip-cameras")));
+            Assert.True(PumpUntil(() => File.ReadAllText("/tmp/xdg-opened").Contains("Help/adding-ip-camera.htm#search-ip-cameras")));
         });
     }
 
@@ -63,7 +63,7 @@ public class CameraSearchTests
     {
         ShowForm("127.0.0.1:1901 --camera 127.0.0.6:8080:Foscam:/snapshot.cgi:admin:secret --camera 127.0.0.7:8080:Web:/index.html", (form, list) =>
         {
-            Assert.EndsWith("Scan full network", list.Controls.OfType<LinkLabel>().Single(banner => banner.Visible).Text);
+            Assert.EndsWith("Scan full network", list.Parent.Controls.OfType<LinkLabel>().Single(banner => banner.Visible && banner.Name == "").Text);
             string network = string.Join(".", new NetworkUtilities().GetFirstOrDefaultIPAddress().GetAddressBytes().Take(3));
             foreach (string seeded in new[] { network + ".1 " + network + ".254", "127.0.0.1 127.0.0.9" })
             {

@@ -58,16 +58,10 @@ public class SearchIpRangeForm : ThemedFormTemplate
 
     private void IpAddress_TextChanged(object sender, EventArgs e)
     {
-        btnSearch.Enabled = TryParseIPv4(txtStartIpAddress.Text, out uint start) && TryParseIPv4(txtEndIpAddress.Text, out uint end) && start <= end;
+        btnSearch.Enabled = ParseIPv4(txtStartIpAddress.Text) <= ParseIPv4(txtEndIpAddress.Text);
     }
 
-    private static bool TryParseIPv4(string text, out uint address)
-    {
-        IPAddress ipAddress = null;
-        bool valid = text.Split('.').Length == 4 && IPAddress.TryParse(text, out ipAddress);
-        address = valid ? IPCameraSearcher.ToUInt32(ipAddress) : 0;
-        return valid;
-    }
+    private static uint? ParseIPv4(string text) => text.Split('.').Length == 4 && IPAddress.TryParse(text, out IPAddress address) ? IPCameraSearcher.ToUInt32(address) : (uint?)null;
 
     private void ShowHelp() => ProductServices.Instance.ShowHelpGuide(HelpFileLink);
 }

@@ -2,5 +2,5 @@ namespace DSUtilities.Net;
 
 public class NetworkUtils
 {
-    public bool IsNetworkAvailable() => System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable();
+    public bool IsNetworkAvailable() => !IPAddress.IsLoopback(new NetworkUtilities().GetFirstOrDefaultIPAddress());
 }

@@ -12,4 +12,15 @@ public class ThemedFormTemplate : Form
         Controls.Add(pnlControlArea);
         Controls.Add(pnlCommandArea);
     }
+
+    protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+    {
+        if (keyData != Keys.F1)
+        {
+            return base.ProcessCmdKey(ref msg, keyData);
+        }
+
+        OnHelpRequested(new HelpEventArgs(MousePosition));
+        return true;
+    }
 }

@@ -15,7 +15,7 @@ public class ListViewSubItemEx : ListViewItem.ListViewSubItem
 
 public class ListViewEx : ListView
 {
-    private readonly LinkLabel _banner = new LinkLabel { TextAlign = ContentAlignment.TopCenter, Visible = false };
+    private readonly LinkLabel _banner = new LinkLabel { Visible = false };
     private BannerMessageWithLink _bannerMessageWithLink;
     private int _sortColumn = -1;
     private bool _sortDescending;
@@ -23,7 +23,6 @@ public class ListViewEx : ListView
     public ListViewEx()
     {
         _banner.LinkClicked += (sender, e) => BannerMessageLinkClicked?.Invoke(this, e);
-        Controls.Add(_banner);
     }
 
     public event LinkLabelLinkClickedEventHandler BannerMessageLinkClicked;
@@ -50,7 +49,9 @@ public class ListViewEx : ListView
                 _banner.Text = (value.Message + Environment.NewLine + value.LinkText).Trim();
                 _banner.LinkArea = new LinkArea(_banner.Text.Length - value.LinkText.Length, value.LinkText.Length);
                 _banner.ForeColor = BannerMessageColor;
-                _banner.SetBounds(0, BannerTextTopMargin, ClientSize.Width, 80);
+                _banner.BackColor = BackColor;
+                _banner.SetBounds(Left + 2, Top + BannerTextTopMargin, Width - 4, 80);
+                Parent.Controls.Add(_banner);
                 _banner.BringToFront();
             }
         }
