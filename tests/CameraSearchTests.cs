@@ -78,7 +78,7 @@ public class CameraSearchTests
                         Assert.Equal(range == "127.0.0.1 127.0.0.9", ((Button)f.AcceptButton).Enabled);
                     }
 
-                    Raise(f, "OnHelpRequested", new HelpEventArgs(default));
+                    Raise(addresses[1], "ProcessCmdKey", new Message(), Keys.F1);
                     f.AcceptButton.PerformClick();
                 });
                 Find<Button>(form, "btnSearchIpRange").PerformClick();

@@ -54,8 +54,8 @@ static class UiThread
 
     public static T Find<T>(Control parent, string name) where T : Control => (T)parent.Controls.Find(name, true)[0];
 
-    public static void Raise(object target, string method, EventArgs e) =>
-        target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, new object[] { e });
+    public static void Raise(object target, string method, params object[] arguments) =>
+        target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, arguments);
 
     public static Python StartPython(string folder, string arguments)
     {

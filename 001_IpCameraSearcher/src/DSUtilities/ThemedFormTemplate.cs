@@ -13,6 +13,7 @@ public class ThemedFormTemplate : Form
         Controls.Add(pnlCommandArea);
     }
 
+    // F1 from any control opens the form's help, under Mono too.
     protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
     {
         if (keyData != Keys.F1)
