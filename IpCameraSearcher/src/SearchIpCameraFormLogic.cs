@@ -94,12 +94,15 @@ public class SearchIpCameraFormLogic
     private void CameraFound(string ipAddress, int port, string manufacturer)
     {
         DataForAddCameraMethod camera = _supportedCameraMapper.GetSupportedCamera(ipAddress, port, manufacturer);
-        Post(() => AddCamera(camera));
+        if (camera != null)
+        {
+            Post(() => AddCamera(camera));
+        }
     }
 
     private void AddCamera(DataForAddCameraMethod camera)
     {
-        if (camera == null || !_listedCameras.Add(camera.IpAddress + ":" + camera.Port))
+        if (!_listedCameras.Add(camera.IpAddress + ":" + camera.Port))
         {
             return;
         }
