@@ -12,6 +12,7 @@ public class CameraMapper : ISupportedCameraMapper
 {
     private readonly ICameraModelReader _cameraModelReader;
     private readonly WorkingImageUrlRetriever _workingImageUrlRetriever;
+    private IList<IPCameraBrand> _brands;
 
     public CameraMapper(ICameraModelReader cameraModelReader, WorkingImageUrlRetriever workingImageUrlRetriever)
     {
@@ -21,7 +22,7 @@ public class CameraMapper : ISupportedCameraMapper
 
     public DataForAddCameraMethod GetSupportedCamera(string ipAddress, int port, string manufacturer)
     {
-        foreach (IPCameraBrand brand in _cameraModelReader.ReadBrands().Where(b => manufacturer?.IndexOf(b.Name, StringComparison.OrdinalIgnoreCase) != -1))
+        foreach (IPCameraBrand brand in (_brands ??= _cameraModelReader.ReadBrands()).Where(b => manufacturer?.IndexOf(b.Name, StringComparison.OrdinalIgnoreCase) != -1))
         {
             var working = brand.Models.Select(model => new { model.Name, Url = _workingImageUrlRetriever.GetWorkingImageUrl(ipAddress, port, model) }).Where(model => model.Url != null).ToList();
             if (working.Count > 0)
