@@ -35,7 +35,13 @@ public class IPCameraSearcher
                                       select new IPEndPoint(new IPAddress(BitConverter.GetBytes(IPAddress.HostToNetworkOrder(first + offset))), port)).ToList();
         Task.Run(() => Task.WhenAll(endPoints.Select(async endPoint =>
         {
-            if (await IsOpenAsync(endPoint) && !cancellation.IsCancellationRequested)
+            bool isOpen = await IsOpenAsync(endPoint);
+            if (cancellation.IsCancellationRequested)
+            {
+                return;
+            }
+
+            if (isOpen)
             {
                 CameraFound?.Invoke(this, endPoint);
             }
